@@ -368,7 +368,7 @@ namespace Blueprint41.Modeller.Compare.Controls
         public void CreateRegistryKeys()
         {
             RegistryStore.CreateRegistryKey(DATASTORE_MODEL_REGISTRY_KEY, txtDatastoreModelDll.Text);
-            RegistryStore.CreateRegistryKey("OutputFolder", txtOutputDirectory.Text);
+            RegistryStore.CreateRegistryKey(OUTPUT_FOLDER_REGISTRY_KEY, txtOutputDirectory.Text);
             RegistryStore.Namespace = cbNamespace.Text;
             RegistryStore.ClassName = txtClassName.Text;
             RegistryStore.Major = Convert.ToInt32(numericUpDownMajor.Value);
