@@ -437,13 +437,14 @@ namespace Blueprint41.Modeller.Compare
         public ModelComparison DiffResult
         {
             get { return diffResult; }
-            // Setting a value rebuilds all three grids. Setting null leaves the current rows in
-            // place, because every Update method skips when the result is null. Grid heights are
-            // not recalculated here; that happens on Load, Resize or the next edit.
+            // Setting a value rebuilds all three grids and sizes them to their rows. Setting null
+            // leaves the current rows in place, because every Update method skips when the result
+            // is null.
             set
             {
                 diffResult = value;
                 UpdateUI();
+                DoLayout();
             }
         }
 
