@@ -97,6 +97,20 @@ namespace Tests
             ((SourceGrid.Cells.Editors.ComboBox)grid[row, column].Editor).Control.SelectedItem = entry;
         }
 
+        /// <summary>
+        /// Opens a section header's Actions menu and clicks one of its items with the mouse.
+        /// </summary>
+        public static void Action(Blueprint41.Modeller.Compare.HeaderControl header, string item)
+        {
+            Get<Button>(header, "mBtnAction").PerformClick();
+            ContextMenuStrip menu = Get<ContextMenuStrip>(header, "cmsActions");
+            System.Drawing.Rectangle bounds = menu.Items[item].Bounds;
+            MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
+            Call(menu, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, click.X, click.Y, 0));
+            Call(menu, "OnMouseDown", click);
+            Call(menu, "OnMouseUp", click);
+        }
+
         public static List<string> Column(Grid grid, int column)
         {
             return Enumerable.Range(1, grid.RowsCount - 1).Select(row => (string)grid[row, column].Value).ToList();

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Blueprint41.Modeller.Compare;
+using SourceGrid;
+using Xunit;
+
+namespace Tests
+{
+    public class ScreenTests : IDisposable
+    {
+        readonly string path = Fixture.XmlCopy();
+        readonly Form form = new Form { Size = new System.Drawing.Size(900, 900) };
+        readonly ModelComparisonControl control = new ModelComparisonControl { Dock = DockStyle.Fill };
+
+        public ScreenTests()
+        {
+            form.Controls.Add(control);
+            form.Show();
+            control.StoragePath = path;
+            control.SaveMappings += (sender, e) => control.DiffResult = Fixture.Compare(path);
+            control.DiffResult = Fixture.Compare(path);
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+        }
+
+        Grid Entities => Fixture.Get<Grid>(control, "sgEntities");
+        Grid Relations => Fixture.Get<Grid>(control, "sgRelations");
+        Grid StaticData => Fixture.Get<Grid>(control, "sgStaticData");
+
+        [Fact]
+        public void CompareFillsTheThreeGridsGroupedByStatus()
+        {
+            Assert.Equal(new[] { "", "Code", "Status", "Future Model", "Action" }, Enumerable.Range(0, 5).Select(i => (string)Entities[0, i].Value));
+            Assert.Equal(new[] { "Newly Added", "Changed (name, label)", "Changed (properties)", "Removed" }, Fixture.Column(Entities, 2));
+            Assert.Equal(new[] { "Project", "Organisation", "Person", "-" }, Fixture.Column(Entities, 3));
+            Assert.Equal(new[] { "-", "PERSON_WORKS_AT" }, Fixture.Column(Relations, 1));
+            Assert.Equal(new[] { "Color" }, Fixture.Column(StaticData, 3));
+            Assert.Equal(Entities.Rows.Sum(x => x.Height), Entities.Height);
+        }
+
+        [Fact]
+        public void ExpandShowsPropertiesRelationEndsRecordsAndFields()
+        {
+            Fixture.Click(Entities, Fixture.Row(Entities, 3, "Person"), 0);
+            Assert.Equal(new[] { "(string) Phone", "(long?) Age", "(string) Name", "(string) Uid", "-" }, Fixture.Column(Entities, 3).Skip(3).Take(5));
+            Fixture.Click(Entities, Fixture.Row(Entities, 3, "Person"), 0);
+            Assert.Equal(4, Entities.RowsCount - 1);
+
+            Fixture.Click(Relations, 1, 0);
+            Assert.Equal(new[] { "PERSON_ASSIGNED_TO", "(List<Person>) Members", "(Project) Project" }, Fixture.Column(Relations, 3).Take(3));
+            Fixture.Click(Relations, 4, 0);
+            Assert.Equal(new[] { "(List<Person>) Employees", "(Company) Employer" }, Fixture.Column(Relations, 1).Skip(4));
+
+            Fixture.Click(StaticData, 1, 0);
+            Assert.Equal(new[] { "Color", "Uid + Name", "4 (Yellow)", "-", "2 (Lime)" }, Fixture.Column(StaticData, 3));
+            Fixture.Pick(StaticData, 2, 3, "All Fields");
+            Assert.Contains("Lime (Name)", Fixture.Column(StaticData, 1));
+            Assert.Contains("Green (Name) ", Fixture.Column(StaticData, 3));
+        }
+
+        [Fact]
+        public void HideUnchangedHidesAndShowsUnchangedRows()
+        {
+            CheckBox hide = Fixture.Get<CheckBox>(control, "cbHideUnchanged");
+            hide.Checked = false;
+            Assert.Contains("Unchanged", Fixture.Column(Entities, 2));
+            Assert.Contains("PERSON_LIVES_IN", Fixture.Column(Relations, 1));
+            hide.Checked = true;
+            Assert.DoesNotContain("Unchanged", Fixture.Column(Entities, 2));
+        }
+
+        [Fact]
+        public void PickingANameMapsAndUnmapFromStatusUnmaps()
+        {
+            Fixture.Pick(Entities, 1, 1, "Invoice");
+            Assert.Equal(new[] { "Company", "Invoice", "Person" }, Fixture.Column(Entities, 1));
+            Fixture.Pick(Entities, 2, 2, "Unmap");
+            Assert.Equal(new[] { "-", "Company", "Person", "Invoice" }, Fixture.Column(Entities, 1));
+
+            Fixture.Pick(Relations, 2, 3, "PERSON_ASSIGNED_TO");
+            Assert.Equal(new[] { "PERSON_WORKS_AT" }, Fixture.Column(Relations, 1));
+
+            Fixture.Click(Entities, 3, 0);
+            Fixture.Pick(Entities, 4, 1, "Email");
+            Assert.Contains("(String) Email", Fixture.Column(Entities, 1));
+            Assert.Equal("Changed (name)", control.DiffResult.ChangedEntities.Single(x => x.Previous.Name == "Person").ChangedProperties.Single(x => x.Previous.Name == "Email").Status);
+        }
+
+        [Fact]
+        public void SynchronizeChoicesPerRowAndFromTheActionsMenu()
+        {
+            Fixture.Pick(Entities, 4, 4, "-");
+            Assert.False(control.DiffResult.RemovedEntities.Single().ShouldSynchronize);
+            Assert.Equal("-", Fixture.Column(Entities, 4)[3]);
+
+            HeaderControl header = Fixture.Get<HeaderControl>(control, "headerRelations");
+            Fixture.Action(header, "synchronizeNewItemsOnly");
+            Assert.Equal(new[] { "Synchronize", "-" }, Fixture.Column(Relations, 4));
+            Fixture.Action(header, "toggleSynchronization");
+            Assert.Equal(new[] { "-", "Synchronize" }, Fixture.Column(Relations, 4));
+        }
+
+        [Fact]
+        public void HeaderAndDirectionSwitchWhatIsShown()
+        {
+            HeaderControl header = Fixture.Get<HeaderControl>(control, "headerEntities");
+            Fixture.Get<Button>(header, "btnCollapseExpand").PerformClick();
+            Assert.False(Entities.Visible);
+            Fixture.Get<Button>(header, "btnCollapseExpand").PerformClick();
+            Assert.True(Entities.Visible);
+
+            Fixture.Get<DirectionControl>(control, "directionControl1").Direction = DirectionControl.DirectionEnum.Left;
+            Assert.Equal("Rollback", StaticData[0, 3].Value);
+            Assert.True(Fixture.Get<Button>(control, "btnSync").Visible);
+            Assert.False(Fixture.Get<Button>(control, "btnPreviewScript").Visible);
+        }
+
+        [Fact]
+        public void SaveMappingWritesTheFileAndShowsTheSavedState()
+        {
+            Fixture.Pick(Entities, 1, 1, "Invoice");
+            Assert.Equal(new[] { "Mapping Saved" }, Fixture.Closing(() => Fixture.Get<Button>(control, "btnSaveMapping").PerformClick()));
+            Assert.Contains("mappingGuid=\"11111111-0000-0000-0000-000000000004\"", File.ReadAllText(path));
+            Assert.Equal(new[] { "Company", "Invoice", "Person" }, Fixture.Column(Entities, 1));
+        }
+    }
+}
