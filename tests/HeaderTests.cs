@@ -31,7 +31,7 @@ namespace Tests
 
                 foreach (string item in new[] { "synchronizeAll", "synchronizeNone", "toggleSynchronization", "synchronizeNewItemsOnly", "synchronizeUpdatedItemsOnly", "synchronizeRemovedItemsOnly" })
                     Fixture.Action(header, item);
-                Assert.Equal(Enum.GetValues(typeof(HeaderControl.SynchronizationAction)).Cast<HeaderControl.SynchronizationAction>(), actions);
+                Assert.Equal(Enum.GetNames(typeof(HeaderControl.SynchronizationAction)), actions.Select(x => x.ToString()));
             }
         }
     }
