@@ -48,7 +48,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs the action, closing each message box it opens; gives the boxes' captions.
+        /// Runs the action, closing each message box it opens; gives the boxes' texts.
         /// </summary>
         public static List<string> Closing(Action action)
         {
@@ -59,7 +59,7 @@ namespace Tests
                 {
                     foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList())
                     {
-                        captions.Add(form.Text);
+                        captions.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) ?? form.Text);
                         form.Close();
                     }
                 };

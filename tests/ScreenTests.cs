@@ -129,5 +129,61 @@ namespace Tests
             Assert.Contains("mappingGuid=\"11111111-0000-0000-0000-000000000004\"", File.ReadAllText(path));
             Assert.Equal(new[] { "Company", "Invoice", "Person" }, Fixture.Column(Entities, 1));
         }
+    
+        [Fact]
+        public void PreviewScriptShowsTheScriptAndSavesItToTheOutputFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            new RegistryStore { DatastoreModelDll = Fixture.SampleDll, OutputFolder = folder };
+            control.ScriptProperty = new Blueprint41.Modeller.Compare.Controls.DatastoreSelectionAndSettings();
+
+            Fixture.Get<Button>(control, "btnPreviewScript").PerformClick();
+            Form preview = Application.OpenForms.OfType<Blueprint41.Modeller.Compare.Forms.PreviewScript>().Single();
+            Assert.Contains("ScriptVersion1.2.4.cs", preview.Text);
+            Assert.Contains("[Version(1, 2, 4)]", preview.Controls.OfType<TextBox>().Single().Text);
+
+            string file = Path.Combine(folder, "ScriptVersion1.2.4.cs");
+            Assert.Equal(new[] { "Script saved to " + file }, Fixture.Closing(() => preview.Controls.OfType<Button>().Single().PerformClick()));
+            Assert.Contains("RemoveEntity(\"Invoice\");", File.ReadAllText(file));
+            preview.Dispose();
+        }
+
+        [Fact]
+        public void PreviewScriptWithNothingMarkedOnlySaysSo()
+        {
+            foreach (string header in new[] { "headerEntities", "headerRelations", "headerStaticData" })
+                Fixture.Action(Fixture.Get<HeaderControl>(control, header), "synchronizeNone");
+
+            Assert.Equal(new[] { "Please select an item to synchronize" }, Fixture.Closing(() => Fixture.Get<Button>(control, "btnPreviewScript").PerformClick()));
+            Assert.Empty(Application.OpenForms.OfType<Blueprint41.Modeller.Compare.Forms.PreviewScript>());
+        }
+
+        [Fact]
+        public void SyncWritesTheMarkedCodeSideIntoTheXmlFile()
+        {
+            Fixture.Get<DirectionControl>(control, "directionControl1").Direction = DirectionControl.DirectionEnum.Left;
+            foreach (string header in new[] { "headerEntities", "headerRelations", "headerStaticData" })
+                Fixture.Action(Fixture.Get<HeaderControl>(control, header), "synchronizeRemovedItemsOnly");
+            ModelComparison before = control.DiffResult;
+            before.ChangedEntities.Single(x => x.Previous.Name == "Person").ChangedProperties.Single().ShouldSynchronize = true;
+            before.ChangedStaticData.Single().RemovedStaticData.Single().ShouldSynchronize = true;
+
+            Assert.Equal(new[] { "Sync Completed" }, Fixture.Closing(() => Fixture.Get<Button>(control, "btnSync").PerformClick()));
+
+            ModelComparison after = control.DiffResult;
+            Assert.NotSame(before, after);
+            Assert.Empty(after.RemovedEntities);
+            Assert.Empty(after.RemovedRelationships);
+            Assert.Equal(new[] { "Project" }, after.AddedEntities.Select(x => x.ChangedTo.name));
+            Assert.Equal(new[] { "PERSON_ASSIGNED_TO" }, after.AddedRelationships.Select(x => x.ChangedTo.name));
+            Assert.Contains(after.ChangedEntities, x => x.Previous.Name == "Company");
+            EntityComparison person = after.ChangedEntities.Single(x => x.Previous.Name == "Person");
+            Assert.Equal(("Phone", "Email"), (person.AddedProperties.Single().ChangedTo.name, person.RemovedProperties.Single().Previous.Name));
+            Assert.Empty(person.ChangedProperties);
+            StaticDataEntityComparison color = after.ChangedStaticData.Single();
+            Assert.Equal(("4", 0, "2"), (color.AddedStaticData.Single().ChangedTo.Key.value, color.RemovedStaticData.Count, color.ChangedStaticData.Single().ChangedTo.Key.value));
+            Assert.Contains("name=\"Invoice\"", File.ReadAllText(path));
+        }
     }
 }
