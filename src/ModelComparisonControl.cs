@@ -1725,6 +1725,9 @@ namespace Blueprint41.Modeller.Compare
         /// </summary>
         private void directionControl1_DirectionChanged(object sender, EventArgs e)
         {
+            // The button about to be shown takes the place of the one shown so far, because a
+            // hidden button is not moved when the panel is resized.
+            btnSync.Location = btnPreviewScript.Location = (btnSync.Visible ? btnSync : btnPreviewScript).Location;
             btnSync.Visible = false;
             btnPreviewScript.Visible = false;
             string direction = this.directionControl1.Direction == DirectionControl.DirectionEnum.Left ? DIRECTION_LEFT_COLUMN_NAME : DIRECTION_RIGHT_COLUMN_NAME;

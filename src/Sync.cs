@@ -86,16 +86,20 @@ namespace Blueprint41.Modeller.Compare
                 new XAttribute("nullable", property.Nullable), property.Parent.Key == property ? new XAttribute("isKey", true) : null, new XAttribute("mappingGuid", property.Guid));
         }
 
-        static XElement NewReference(string name, RelationPropertyComparison property)
+        /// <summary>
+        /// The label is the one the entity has in the XML model, where the entity is paired.
+        /// </summary>
+        XElement NewReference(string name, RelationPropertyComparison property)
         {
             if (property?.PreviousProperty == null || !property.ShouldSynchronize)
                 return null;
 
             Property previous = property.PreviousProperty;
-            return new XElement(name, new XAttribute("label", previous.EntityReturnType.Label.Name), new XAttribute("name", previous.Name), new XAttribute("type", previous.PropertyType));
+            string label = ModelComparison.ChangedEntities.Concat(ModelComparison.UnchangedEntities).FirstOrDefault(x => x.Previous == previous.EntityReturnType)?.ChangedTo.label ?? previous.EntityReturnType.Label.Name;
+            return new XElement(name, new XAttribute("label", label), new XAttribute("name", previous.Name), new XAttribute("type", previous.PropertyType));
         }
 
-        static void SyncReference(Schemas.relationship relationship, string name, RelationPropertyComparison property)
+        void SyncReference(Schemas.relationship relationship, string name, RelationPropertyComparison property)
         {
             if (property == null || !property.ShouldSynchronize || !property.HasChanges)
                 return;

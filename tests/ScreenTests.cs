@@ -174,7 +174,7 @@ namespace Tests
             ModelComparison after = control.DiffResult;
             Assert.NotSame(before, after);
             Assert.Empty(after.RemovedEntities);
-            Assert.Empty(after.RemovedRelationships);
+            Assert.Empty(after.RemovedRelationships.Concat(after.ChangedRelationships));
             Assert.Equal(new[] { "Project" }, after.AddedEntities.Select(x => x.ChangedTo.name));
             Assert.Equal(new[] { "PERSON_ASSIGNED_TO" }, after.AddedRelationships.Select(x => x.ChangedTo.name));
             Assert.Contains(after.ChangedEntities, x => x.Previous.Name == "Company");
