@@ -75,20 +75,11 @@ namespace Blueprint41.Modeller.Compare
 
         /// <summary>
         /// The name the XML model writes for a code type, e.g. "int" for Int32 and "DateTime" for
-        /// DateTime; and the code type for such a name.
+        /// DateTime.
         /// </summary>
         internal static string GetTypeName(Type type)
         {
             return typeNames.TryGetValue(type, out string name) ? name : type.Name;
-        }
-
-        internal static Type GetType(string name)
-        {
-            foreach (KeyValuePair<Type, string> item in typeNames)
-                if (item.Value == name)
-                    return item.Key;
-
-            return Type.GetType("System." + name, true);
         }
     }
 }

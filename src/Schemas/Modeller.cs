@@ -134,7 +134,7 @@ namespace Blueprint41.Modeller.Schemas
 
     public class entity : SchemaElement
     {
-        public string guid { get => Get("guid"); set => Set("guid", value); }
+        public string guid => Get("guid");
         public string name { get => Get("name"); set => Set("name", value); }
         public string label { get => Get("label"); set => Set("label", value); }
         public string mappingGuid { get => Get("mappingGuid"); set => Set("mappingGuid", value); }
@@ -146,11 +146,11 @@ namespace Blueprint41.Modeller.Schemas
 
     public class primitive : SchemaElement
     {
-        public string guid { get => Get("guid"); set => Set("guid", value); }
+        public string guid => Get("guid");
         public string name { get => Get("name"); set => Set("name", value); }
         public string type { get => Get("type"); set => Set("type", value); }
         public bool nullable { get => (bool?)Untyped.Attribute("nullable") ?? true; set => Set("nullable", value); }
-        public bool isKey { get => (bool?)Untyped.Attribute("isKey") ?? false; set => Set("isKey", value ? (object)true : null); }
+        public bool isKey => (bool?)Untyped.Attribute("isKey") ?? false;
         public string mappingGuid { get => Get("mappingGuid"); set => Set("mappingGuid", value); }
     }
 
@@ -166,7 +166,7 @@ namespace Blueprint41.Modeller.Schemas
 
     public class record : SchemaElement
     {
-        public string guid { get => Get("guid"); set => Set("guid", value); }
+        public string guid => Get("guid");
         public string mappingGuid { get => Get("mappingGuid"); set => Set("mappingGuid", value); }
 
         public List<property> property => WrapAll<property>(Untyped, "property");
@@ -179,7 +179,7 @@ namespace Blueprint41.Modeller.Schemas
 
     public class property : SchemaElement
     {
-        public string propertyGuid { get => Get("propertyGuid"); set => Set("propertyGuid", value); }
+        public string propertyGuid => Get("propertyGuid");
         public string value { get => Get("value"); set => Set("value", value); }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Blueprint41.Modeller.Schemas
 
     public class relationship : SchemaElement
     {
-        public string guid { get => Get("guid"); set => Set("guid", value); }
+        public string guid => Get("guid");
         public string name { get => Get("name"); set => Set("name", value); }
         public string mappingGuid { get => Get("mappingGuid"); set => Set("mappingGuid", value); }
 
@@ -204,8 +204,8 @@ namespace Blueprint41.Modeller.Schemas
 
     public class nodeReference : SchemaElement
     {
-        public string label { get => Get("label"); set => Set("label", value); }
-        public string name { get => Get("name"); set => Set("name", value); }
-        public string type { get => Get("type"); set => Set("type", value); }
+        public string label => Get("label");
+        public string name => Get("name");
+        public string type => Get("type");
     }
 }
