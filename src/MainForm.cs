@@ -33,10 +33,16 @@ namespace Blueprint41.Modeller.Compare
 
         /// <summary>
         /// Saves the settings, runs the upgrade scripts of the chosen model class and compares the
-        /// XML model file with the model they build.
+        /// XML model file with the model they build; without a model .dll it only says so.
         /// </summary>
         void Compare()
         {
+            if (!File.Exists(settings.DatastoreModelDll))
+            {
+                MessageBox.Show("Please choose a valid datastore dll.", "Invalid DLL", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
             settings.CreateRegistryKeys();
 
             var assembly = AssemblyLoader.LoadAssemblyAndPdbByBytes(settings.DatastoreModelDll, Path.ChangeExtension(settings.DatastoreModelDll, "pdb"));
