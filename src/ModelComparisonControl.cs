@@ -443,6 +443,7 @@ namespace Blueprint41.Modeller.Compare
             set
             {
                 diffResult = value;
+                labelToEntityTranslation = null;
                 UpdateUI();
                 DoLayout();
             }
@@ -1170,13 +1171,13 @@ namespace Blueprint41.Modeller.Compare
                     foreach (var unchanged in item.UnchangedStaticData)
                     {
                         rows.Add((button: item.HasProperties ? GetButtonCell(item.IsExpanded ? "-" : "+", 'c', () => { item.IsExpanded = !item.IsExpanded; UpdateUI(); }) : GetTextCell("", 'c')
-                                , leftCell: GetTextCell(item.Previous.Name, 'r')
-                                , status: GetDropDownCell(item.Status, new string[] { "Unmap" }, 'c', text =>
+                                , leftCell: GetTextCell(GetStaticDataDisplayValue(unchanged), 'r')
+                                , status: GetDropDownCell(unchanged.Status, new string[] { "Unmap" }, 'c', text =>
                                                                                                     {
                                                                                                         item.UnmapStaticData(unchanged);
                                                                                                         UpdateUI();
                                                                                                     })
-                                , rightCell: GetTextCell(item.ChangedTo.name, 'l')
+                                , rightCell: GetTextCell(GetStaticDataDisplayValue(unchanged), 'l')
                                 , action: GetTextCell("-", 'l')
                                 ));
 
@@ -1252,13 +1253,13 @@ namespace Blueprint41.Modeller.Compare
             {
                 string changedToType = changed.ChangedTo.Primitive.name;
                 rows.Add((button: GetTextCell("", 'c', true)
-                        , leftCell: GetTextCell(changed.ChangedTo.value + " (" + changedToType + ")", 'r', true)
+                        , leftCell: GetTextCell(changed.Previous.Value.ToString() + " (" + changed.Previous.Key.ToString() + ") ", 'r', true)
                         , status: GetDropDownCell(changed.Status, new string[] { "Unmap" }, 'c', text =>
                                                                                 {
                                                                                     item.UnmapRecordProperty(changed);
                                                                                     UpdateUI();
                                                                                 }, isProperty: true)
-                        , rightCell: GetTextCell(changed.Previous.Value.ToString() + " (" + changed.Previous.Key.ToString() + ") ", 'l', true)
+                        , rightCell: GetTextCell(changed.ChangedTo.value + " (" + changedToType + ")", 'l', true)
                         , action: GetDropDownCell(changed.ShouldSynchronize ? "Synchronize" : "-", new string[] { "-" , "Synchronize"}, 'l', text =>
                                                                                     {
                                                                                         changed.ShouldSynchronize = text == "Synchronize";
@@ -1271,16 +1272,14 @@ namespace Blueprint41.Modeller.Compare
             {
                 foreach (var unchanged in item.UnchangedRecordProperty)
                 {
-                    // The record's dynamic values must contain a "Uid" entry, or the lookup throws
-                    // KeyNotFoundException.
                     rows.Add((button: GetTextCell("", 'c', true)
-                            , leftCell: GetTextCell(((IReadOnlyDictionary<string, object>)item.Previous.GetDynamicEntityValues())["Uid"].ToString(), 'r')
-                            , status: GetDropDownCell(item.Status, new string[] { "Unmap" }, 'c', text =>
+                            , leftCell: GetTextCell(unchanged.Previous.Value + " (" + unchanged.Previous.Key + ")", 'r')
+                            , status: GetDropDownCell(unchanged.Status, new string[] { "Unmap" }, 'c', text =>
                                                                                     {
                                                                                         item.UnmapRecordProperty(unchanged);
                                                                                         UpdateUI();
                                                                                     })
-                            , rightCell: GetTextCell(item.ChangedTo.guid, 'l')
+                            , rightCell: GetTextCell(unchanged.ChangedTo.value + " (" + unchanged.ChangedTo.Primitive.name + ")", 'l')
                             , action: GetTextCell("-", 'l')
                             ));
                 }
@@ -1355,11 +1354,10 @@ namespace Blueprint41.Modeller.Compare
         }
 
         /// <summary>
-        /// Filled from the DiffResult current at first use and kept in a static field, so it is
-        /// shared by every instance of this control for the life of the process and is never
-        /// cleared. ToDictionary throws ArgumentException if two entities share a label.
+        /// Filled from the DiffResult current at first use and cleared each time DiffResult is
+        /// set. ToDictionary throws ArgumentException if two entities share a label.
         /// </summary>
-        private static Dictionary<string, string> labelToEntityTranslation = null;
+        private Dictionary<string, string> labelToEntityTranslation = null;
 
         string GetPropertyType(Schemas.relationship relation, Schemas.nodeReference prop)
         {

@@ -60,8 +60,14 @@ namespace Tests
             Fixture.Click(StaticData, 1, 0);
             Assert.Equal(new[] { "Color", "Uid + Name", "4 (Yellow)", "-", "2 (Lime)" }, Fixture.Column(StaticData, 3));
             Fixture.Pick(StaticData, 2, 3, "All Fields");
-            Assert.Contains("Lime (Name)", Fixture.Column(StaticData, 1));
-            Assert.Contains("Green (Name) ", Fixture.Column(StaticData, 3));
+            Assert.Contains("Green (Name) ", Fixture.Column(StaticData, 1));
+            Assert.Contains("Lime (Name)", Fixture.Column(StaticData, 3));
+
+            // A new comparison takes the entity names of its own XML model.
+            File.WriteAllText(path, File.ReadAllText(path).Replace("name=\"Project\" label=\"Project\"", "name=\"Job\" label=\"Project\""));
+            control.DiffResult = Fixture.Compare(path);
+            Fixture.Click(Relations, 1, 0);
+            Assert.Equal("(Job) Project", Fixture.Column(Relations, 3)[2]);
         }
 
         [Fact]
@@ -71,6 +77,11 @@ namespace Tests
             hide.Checked = false;
             Assert.Contains("Unchanged", Fixture.Column(Entities, 2));
             Assert.Contains("PERSON_LIVES_IN", Fixture.Column(Relations, 1));
+            Fixture.Click(StaticData, Fixture.Row(StaticData, 3, "Color"), 0);
+            Fixture.Pick(StaticData, Fixture.Row(StaticData, 3, "Color") + 1, 3, "All Fields");
+            var rows = Enumerable.Range(1, StaticData.RowsCount - 1).Select(row => ((string)StaticData[row, 1].Value, (string)StaticData[row, 2].Value, (string)StaticData[row, 3].Value)).ToList();
+            Assert.Contains(("1 (Red)", "Unchanged", "1 (Red)"), rows);
+            Assert.Contains(("2 (Uid)", "Unchanged", "2 (Uid)"), rows);
             hide.Checked = true;
             Assert.DoesNotContain("Unchanged", Fixture.Column(Entities, 2));
         }

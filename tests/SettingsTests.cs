@@ -70,6 +70,9 @@ namespace Tests
             TextBox output = Fixture.Get<TextBox>(control, "txtOutputDirectory");
             CheckBox store = Fixture.Get<CheckBox>(control, "checkBoxStore");
 
+            // Cancelled dialogs keep the chosen dll and output folder.
+            Fixture.Closing(() => Fixture.Call(control, "BrowseFile"));
+            Fixture.Closing(() => Fixture.Call(control, "BrowseFolder"));
             store.Checked = true;
             Assert.Equal((Path.Combine(Fixture.Root, "stubs", "SampleModel"), false), (output.Text, Fixture.Get<Button>(control, "btnBrowseFolder").Enabled));
             store.Checked = false;

@@ -92,12 +92,14 @@ namespace Blueprint41.Modeller.Compare.Controls
 
         private void BrowseFile()
         {
-            RegistryStore.DatastoreModelDll = Util.BrowseFile();
+            var fileName = Util.BrowseFile();
 
-            if (string.IsNullOrEmpty(RegistryStore.DatastoreModelDll))
+            if (string.IsNullOrEmpty(fileName))
             {
                 return;
             }
+
+            RegistryStore.DatastoreModelDll = fileName;
 
             string errorMessage = null;
             if (!ValidateDll(RegistryStore.DatastoreModelDll, ref errorMessage))
@@ -118,6 +120,11 @@ namespace Blueprint41.Modeller.Compare.Controls
         private void BrowseFolder()
         {
             var directory = Util.BrowseFolder();
+
+            if (string.IsNullOrEmpty(directory))
+            {
+                return;
+            }
 
             txtOutputDirectory.Text = directory;
             RegistryStore.OutputFolder = directory;
