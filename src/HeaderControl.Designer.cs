@@ -60,7 +60,7 @@ namespace Blueprint41.Modeller.Compare
             this.btnCollapseExpand.Size = new System.Drawing.Size(20, 21);
             this.btnCollapseExpand.TabIndex = 1;
             this.btnCollapseExpand.UseVisualStyleBackColor = true;
-            this.btnCollapseExpand.Click += new System.EventHandler(this.button1_Click);
+            this.btnCollapseExpand.Click += new System.EventHandler(this.btnCollapseExpand_Click);
             // 
             // cmsActions
             // 

@@ -55,7 +55,7 @@ namespace Blueprint41.Modeller.Compare
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnCollapseExpand_Click(object sender, EventArgs e)
         {
             // Going through the property keeps the button text and the Toggle event in step.
             Expanded = !Expanded;

@@ -578,13 +578,11 @@ namespace Blueprint41.Modeller.Compare
                 sgEntities.Redim(rows.Count + 1, 5);
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    // Deconstruction is positional: the fourth element is the right-hand cell,
-                    // whatever the local is called.
-                    var (button, left, status, leftCell, action) = rows[i];
+                    var (button, leftCell, status, rightCell, action) = rows[i];
                     sgEntities[i + 1, 0] = button;
-                    sgEntities[i + 1, 1] = left;
+                    sgEntities[i + 1, 1] = leftCell;
                     sgEntities[i + 1, 2] = status;
-                    sgEntities[i + 1, 3] = leftCell;
+                    sgEntities[i + 1, 3] = rightCell;
                     sgEntities[i + 1, 4] = action;
                 }
 
@@ -712,11 +710,11 @@ namespace Blueprint41.Modeller.Compare
                 sgRelations.Redim(rows.Count + 1, 5);
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    var (button, left, status, leftCell, action) = rows[i];
+                    var (button, leftCell, status, rightCell, action) = rows[i];
                     sgRelations[i + 1, 0] = button;
-                    sgRelations[i + 1, 1] = left;
+                    sgRelations[i + 1, 1] = leftCell;
                     sgRelations[i + 1, 2] = status;
-                    sgRelations[i + 1, 3] = leftCell;
+                    sgRelations[i + 1, 3] = rightCell;
                     sgRelations[i + 1, 4] = action;
                 }
 
@@ -826,11 +824,11 @@ namespace Blueprint41.Modeller.Compare
                 sgStaticData.Redim(rows.Count + 1, 5);
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    var (button, left, status, leftCell, action) = rows[i];
+                    var (button, leftCell, status, rightCell, action) = rows[i];
                     sgStaticData[i + 1, 0] = button;
-                    sgStaticData[i + 1, 1] = left;
+                    sgStaticData[i + 1, 1] = leftCell;
                     sgStaticData[i + 1, 2] = status;
-                    sgStaticData[i + 1, 3] = leftCell;
+                    sgStaticData[i + 1, 3] = rightCell;
                     sgStaticData[i + 1, 4] = action;
                 }
 
@@ -1016,12 +1014,12 @@ namespace Blueprint41.Modeller.Compare
                 rows.Add((button: GetTextCell("", 'c', true)
                         , leftCell: GetDropDownCell(item.SelectedOption, new string[] { UID_NAME, ALL_FIELDS }, 'r', text =>
                                                                                             {
-                                                                                                GetDisplayOptionValue(text, item);
+                                                                                                SetDisplayOptionValue(text, item);
                                                                                             }, isProperty: true)
                         , status: GetTextCell("", 'c', true)
                         , rightCell: GetDropDownCell(item.SelectedOption, new string[] { UID_NAME, ALL_FIELDS }, 'l', text =>
                                                                                             {
-                                                                                                GetDisplayOptionValue(text, item);
+                                                                                                SetDisplayOptionValue(text, item);
                                                                                             }, isProperty: true)
                         , action: GetTextCell("", 'c', true)
                         ));
@@ -1654,12 +1652,12 @@ namespace Blueprint41.Modeller.Compare
                     foreach (var staticData in DiffResult.AddedStaticData.Union(DiffResult.ChangedStaticData).Union(DiffResult.RemovedStaticData))
                     {
                         staticData.ShouldSynchronize = true;
-                        foreach (var staticDataFields in staticData.AddedStaticData.Union(staticData.ChangedStaticData).Union(staticData.RemovedStaticData))
+                        foreach (var staticDataRecord in staticData.AddedStaticData.Union(staticData.ChangedStaticData).Union(staticData.RemovedStaticData))
                         {
-                            staticDataFields.ShouldSynchronize = true;
-                            foreach (var staticDataRecord in staticDataFields.AddedRecordProperty.Union(staticDataFields.ChangedRecordProperty).Union(staticDataFields.RemovedRecordProperty))
+                            staticDataRecord.ShouldSynchronize = true;
+                            foreach (var staticDataField in staticDataRecord.AddedRecordProperty.Union(staticDataRecord.ChangedRecordProperty).Union(staticDataRecord.RemovedRecordProperty))
                             {
-                                staticDataRecord.ShouldSynchronize = true;
+                                staticDataField.ShouldSynchronize = true;
                             }
                         }
                     }
@@ -1825,7 +1823,7 @@ namespace Blueprint41.Modeller.Compare
         /// Sets the display option for one static data item and rebuilds. The drop-down only offers
         /// the two known texts.
         /// </summary>
-        private void GetDisplayOptionValue(string text, StaticDataEntityComparison item)
+        private void SetDisplayOptionValue(string text, StaticDataEntityComparison item)
         {
             switch (text)
             {
