@@ -183,9 +183,9 @@ namespace Blueprint41.Modeller.Compare
         /// </summary>
         private void DoLayout()
         {
-            sgEntities.Height = sgEntities.Rows.Sum(item => (int)item.Height);
-            sgRelations.Height = sgRelations.Rows.Sum(item => (int)item.Height);
-            sgStaticData.Height = sgStaticData.Rows.Sum(item => (int)item.Height);
+            sgEntities.Height = sgEntities.Rows.Sum(item => item.Height);
+            sgRelations.Height = sgRelations.Rows.Sum(item => item.Height);
+            sgStaticData.Height = sgStaticData.Rows.Sum(item => item.Height);
 
             int width = flContainer.ClientSize.Width;
             foreach (Control control in flContainer.Controls)
@@ -302,8 +302,7 @@ namespace Blueprint41.Modeller.Compare
             editor.Control.Items.Add(text);
             editor.Control.Items.AddRange(selection.Where(item => item != text).OrderBy(item => item).ToArray());
 
-            Font font = new Font(new FontFamily("Arial"), 16, FontStyle.Bold, GraphicsUnit.Pixel);
-            editor.Control.Font = font;
+            editor.Control.Font = new Font(new FontFamily("Arial"), 16, FontStyle.Bold, GraphicsUnit.Pixel);
 
             if (action != null)
             {
@@ -573,9 +572,8 @@ namespace Blueprint41.Modeller.Compare
                 }
 
                 // Redim keeps row 0 for the header and makes one row per tuple, written from index
-                // 1. For example, 3 added and 2 removed entities, all collapsed, give 6 rows. The
-                // literal 5 must stay equal to COLUMN_COUNT.
-                sgEntities.Redim(rows.Count + 1, 5);
+                // 1. For example, 3 added and 2 removed entities, all collapsed, give 6 rows.
+                sgEntities.Redim(rows.Count + 1, COLUMN_COUNT);
                 for (int i = 0; i < rows.Count; i++)
                 {
                     var (button, leftCell, status, rightCell, action) = rows[i];
@@ -707,7 +705,7 @@ namespace Blueprint41.Modeller.Compare
                     }
                 }
 
-                sgRelations.Redim(rows.Count + 1, 5);
+                sgRelations.Redim(rows.Count + 1, COLUMN_COUNT);
                 for (int i = 0; i < rows.Count; i++)
                 {
                     var (button, leftCell, status, rightCell, action) = rows[i];
@@ -821,7 +819,7 @@ namespace Blueprint41.Modeller.Compare
                     EmitStaticData(rows, item);
                 }
 
-                sgStaticData.Redim(rows.Count + 1, 5);
+                sgStaticData.Redim(rows.Count + 1, COLUMN_COUNT);
                 for (int i = 0; i < rows.Count; i++)
                 {
                     var (button, leftCell, status, rightCell, action) = rows[i];
@@ -1197,7 +1195,6 @@ namespace Blueprint41.Modeller.Compare
         {
             foreach (var added in item.AddedRecordProperty)
             {
-                string changedToType = added.ChangedTo.Primitive.name;
                 rows.Add((button: GetTextCell("", 'c', true)
                         , leftCell: GetDropDownCell("-", item.RemovedRecordProperty.Select(x => x.Previous.Value), 'r', text =>
                                                                                 {
@@ -1212,7 +1209,7 @@ namespace Blueprint41.Modeller.Compare
                                                                                     }
                                                                                 }, isProperty: true)
                         , status: GetTextCell(added.Status, 'c', true)
-                        , rightCell: GetTextCell(added.ChangedTo.value + " (" + changedToType + ")", 'l', true)
+                        , rightCell: GetTextCell(added.ChangedTo.value + " (" + added.ChangedTo.Primitive.name + ")", 'l', true)
                         , action: GetDropDownCell(added.ShouldSynchronize ? "Synchronize" : "-", new string[] { "-" , "Synchronize"}, 'l', text =>
                                                                                     {
                                                                                         added.ShouldSynchronize = text == "Synchronize";
@@ -1225,9 +1222,8 @@ namespace Blueprint41.Modeller.Compare
             {
                 // Removed fields are key and value pairs; the key is shown in parentheses after
                 // the value.
-                string previousKeyType = removed.Previous.Key;
                 rows.Add((button: GetTextCell("", 'c', true)
-                        , leftCell: GetTextCell(removed.Previous.Value + " (" + previousKeyType + ")", 'r', true)
+                        , leftCell: GetTextCell(removed.Previous.Value + " (" + removed.Previous.Key + ")", 'r', true)
                         , status: GetTextCell(removed.Status, 'c', true)
                         , rightCell: GetDropDownCell("-", item.AddedRecordProperty.Select(x => x.ChangedTo.value), 'l', text =>
                                                                                 {
@@ -1249,7 +1245,6 @@ namespace Blueprint41.Modeller.Compare
 
             foreach (var changed in item.ChangedRecordProperty)
             {
-                string changedToType = changed.ChangedTo.Primitive.name;
                 rows.Add((button: GetTextCell("", 'c', true)
                         , leftCell: GetTextCell(changed.Previous.Value.ToString() + " (" + changed.Previous.Key.ToString() + ") ", 'r', true)
                         , status: GetDropDownCell(changed.Status, new string[] { "Unmap" }, 'c', text =>
@@ -1257,7 +1252,7 @@ namespace Blueprint41.Modeller.Compare
                                                                                     item.UnmapRecordProperty(changed);
                                                                                     UpdateUI();
                                                                                 }, isProperty: true)
-                        , rightCell: GetTextCell(changed.ChangedTo.value + " (" + changedToType + ")", 'l', true)
+                        , rightCell: GetTextCell(changed.ChangedTo.value + " (" + changed.ChangedTo.Primitive.name + ")", 'l', true)
                         , action: GetDropDownCell(changed.ShouldSynchronize ? "Synchronize" : "-", new string[] { "-" , "Synchronize"}, 'l', text =>
                                                                                     {
                                                                                         changed.ShouldSynchronize = text == "Synchronize";
@@ -1481,8 +1476,7 @@ namespace Blueprint41.Modeller.Compare
             scriptText.ScriptVersionMinor = ScriptProperty.Minor;
             scriptText.ScriptVersionPatch = ScriptProperty.Patch;
 
-            String text = scriptText.TransformText();
-            previewScript.SetScriptText(text);
+            previewScript.SetScriptText(scriptText.TransformText());
             // For example, Major 1, Minor 2 and Patch 3 give the file name
             // "ScriptVersion1.2.3.cs".
             previewScript.ScriptVersion = string.Format("ScriptVersion{0}.{1}.{2}.cs", ScriptProperty.Major, ScriptProperty.Minor, ScriptProperty.Patch);

@@ -169,8 +169,8 @@ namespace Blueprint41.Modeller.Compare.Controls
                     // The value is first set to the current major, then Minimum is raised one
                     // above it, and NumericUpDown lifts a value below its new Minimum up to it.
                     // Latest 2_3_4 therefore proposes 3.0.0, and the user cannot go below 3.
-                    numericUpDownMajor.Value = (decimal)major++;
-                    numericUpDownMajor.Minimum = (decimal)major++;
+                    numericUpDownMajor.Value = major++;
+                    numericUpDownMajor.Minimum = major++;
 
                     numericUpDownMinor.Value = 0;
                     numericUpDownMinor.Minimum = 0;
@@ -183,12 +183,12 @@ namespace Blueprint41.Modeller.Compare.Controls
                     numericUpDownMinor.Enabled = true;
                     numericUpDownPatch.Enabled = false;
 
-                    numericUpDownMajor.Value = (decimal)major;
+                    numericUpDownMajor.Value = major;
 
                     // As with Major, the value moves up to the raised Minimum. Latest 2_3_4
                     // proposes 2.4.0.
-                    numericUpDownMinor.Value = (decimal)minor++;
-                    numericUpDownMinor.Minimum = (decimal)minor++;
+                    numericUpDownMinor.Value = minor++;
+                    numericUpDownMinor.Minimum = minor++;
 
                     numericUpDownPatch.Value = 0;
                     numericUpDownPatch.Minimum = 0;
@@ -198,21 +198,21 @@ namespace Blueprint41.Modeller.Compare.Controls
                     numericUpDownMinor.Enabled = false;
                     numericUpDownPatch.Enabled = true;
 
-                    numericUpDownMajor.Value = (decimal)major;
-                    numericUpDownMinor.Value = (decimal)minor;
+                    numericUpDownMajor.Value = major;
+                    numericUpDownMinor.Value = minor;
 
                     // Latest 2_3_4 proposes 2.3.5, with 5 as the lowest patch allowed.
-                    numericUpDownPatch.Value = (decimal)patch++;
-                    numericUpDownPatch.Minimum = (decimal)patch++;
+                    numericUpDownPatch.Value = patch++;
+                    numericUpDownPatch.Minimum = patch++;
                     break;
                 case "Custom":
                     numericUpDownMajor.Enabled = true;
                     numericUpDownMinor.Enabled = true;
                     numericUpDownPatch.Enabled = true;
 
-                    numericUpDownMajor.Value = (decimal)major;
-                    numericUpDownMinor.Value = (decimal)minor;
-                    numericUpDownPatch.Value = (decimal)patch;
+                    numericUpDownMajor.Value = major;
+                    numericUpDownMinor.Value = minor;
+                    numericUpDownPatch.Value = patch;
                     break;
             }
         }
@@ -306,13 +306,10 @@ namespace Blueprint41.Modeller.Compare.Controls
 
         private VersionAttribute GetLatestUpgradeScript(string fileName)
         {
-            string folderPath = Path.GetDirectoryName(fileName);
-
             VersionAttribute version = null;
 
             if (File.Exists(fileName))
             {
-                var fileInfo = new FileInfo(fileName);
                 var type = AssemblyLoader.GetType(_dataStoreAssembly, txtClassName.Text);
 
                 if (type == null)
