@@ -39,7 +39,10 @@ namespace Tests
         public void ScriptForEveryChangeBuildsAndBringsTheCodeModelToTheXmlModel()
         {
             string path = Fixture.XmlCopy();
-            string script = Script(Fixture.Compare(path));
+            ModelComparison result = Fixture.Compare(path);
+            StaticDataEntityComparison color = result.ChangedStaticData.Single();
+            color.MapStaticData(color.RemovedStaticData.Single().Previous, color.AddedStaticData.Single().ChangedTo);
+            string script = Script(result);
 
             Assert.Contains("namespace Sample", script);
             Assert.Contains("public partial class SampleModel", script);

@@ -115,8 +115,8 @@ namespace Blueprint41.Modeller.Compare.Templates
         }
 
         /// <summary>
-        /// Records are found by their key in the code model; values are written as text, which the
-        /// model converts to each property's type.
+        /// Records are found by their key in the code model, so a record's new key is written last;
+        /// values are written as text, which the model converts to each property's type.
         /// </summary>
         void WriteStaticData(StaticDataEntityComparison item)
         {
@@ -133,10 +133,10 @@ namespace Blueprint41.Modeller.Compare.Templates
             foreach (StaticDataComparison record in item.ChangedStaticData.Where(x => x.ShouldSynchronize))
             {
                 string key = Quote(Convert.ToString(record.Previous.GetKey(), System.Globalization.CultureInfo.InvariantCulture));
-                foreach (RecordPropertyComparison field in record.ChangedRecordProperty.Union(record.AddedRecordProperty).Where(x => x.ShouldSynchronize))
-                    Write($"GetEntity({Quote(entity)}).UpdateStaticData({key}, {Quote(field.ChangedTo.Primitive.name)}, {Quote(field.ChangedTo.value)});");
                 foreach (RecordPropertyComparison field in record.RemovedRecordProperty.Where(x => x.ShouldSynchronize))
                     Write($"GetEntity({Quote(entity)}).UpdateStaticData({key}, {Quote(field.Previous.Key)}, null);");
+                foreach (RecordPropertyComparison field in record.ChangedRecordProperty.Union(record.AddedRecordProperty).Where(x => x.ShouldSynchronize).OrderBy(x => x.ChangedTo.Primitive?.isKey == true))
+                    Write($"GetEntity({Quote(entity)}).UpdateStaticData({key}, {Quote(field.ChangedTo.Primitive.name)}, {Quote(field.ChangedTo.value)});");
             }
 
             foreach (StaticDataComparison record in item.RemovedStaticData.Where(x => x.ShouldSynchronize))
