@@ -135,7 +135,7 @@ namespace Blueprint41.Modeller.Compare.Templates
                 string key = Quote(Convert.ToString(record.Previous.GetKey(), System.Globalization.CultureInfo.InvariantCulture));
                 foreach (RecordPropertyComparison field in record.RemovedRecordProperty.Where(x => x.ShouldSynchronize))
                     Write($"GetEntity({Quote(entity)}).UpdateStaticData({key}, {Quote(field.Previous.Key)}, null);");
-                foreach (RecordPropertyComparison field in record.ChangedRecordProperty.Union(record.AddedRecordProperty).Where(x => x.ShouldSynchronize).OrderBy(x => x.ChangedTo.Primitive?.isKey == true))
+                foreach (RecordPropertyComparison field in record.ChangedRecordProperty.Union(record.AddedRecordProperty).Where(x => x.ShouldSynchronize).OrderBy(x => x.ChangedTo.Primitive.isKey))
                     Write($"GetEntity({Quote(entity)}).UpdateStaticData({key}, {Quote(field.ChangedTo.Primitive.name)}, {Quote(field.ChangedTo.value)});");
             }
 
